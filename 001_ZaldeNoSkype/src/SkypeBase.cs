@@ -107,6 +107,22 @@ namespace ZaldeNo.Skype {
 		/// The Skype online status is invisible. 
 		/// </summary>
 		Invisible = SkypeOnlineStatus.DoNotDisturb + 1,
+		/// <summary> 
+		/// The Skype online status is N/A, in the client's word. 
+		/// </summary>
+		NA = SkypeOnlineStatus.Invisible + 1,
+		/// <summary> 
+		/// The Skype online status is do not disturb, in the client's word. 
+		/// </summary>
+		DND = SkypeOnlineStatus.NA + 1,
+		/// <summary> 
+		/// The Skype online status is Skype Me. 
+		/// </summary>
+		SkypeMe = SkypeOnlineStatus.DND + 1,
+		/// <summary> 
+		/// The Skype online status is SkypeOut. 
+		/// </summary>
+		SkypeOut = SkypeOnlineStatus.SkypeMe + 1,
 	}
 
 	/// <summary>
@@ -138,6 +154,18 @@ namespace ZaldeNo.Skype {
 		/// The Skype service connection state is connected. 
 		/// </summary>
 		Connected = SkypeServiceConnectionState.LoggedOut + 1,
+		/// <summary> 
+		/// The Skype service connection state is offline. 
+		/// </summary>
+		Offline = SkypeServiceConnectionState.Connected + 1,
+		/// <summary> 
+		/// The Skype service connection state is pausing. 
+		/// </summary>
+		Pausing = SkypeServiceConnectionState.Offline + 1,
+		/// <summary> 
+		/// The Skype service connection state is online. 
+		/// </summary>
+		Online = SkypeServiceConnectionState.Pausing + 1,
 	}
 
 	/// <summary>

@@ -164,7 +164,7 @@ namespace ZaldeNo.Skype
                 String retString = _skypeWin.SendMessageToSkypeAndWait(skypeResponse, getTypeRegex, 3);
 
                 // Any reply not among the four known type strings, including null or empty, falls
-                // through to SkypeCallType.Unknown rather than throwing.
+                // through to SkypeCallType.Undefined rather than throwing.
                 if (String.Compare("INCOMING_PSTN", retString, true, CultureInfo.InvariantCulture) == 0)
                 {
                     return SkypeCallType.IncomingPstn;
@@ -183,7 +183,7 @@ namespace ZaldeNo.Skype
                 }
                 else
                 {
-                    return SkypeCallType.Unknown;
+                    return SkypeCallType.Undefined;
                 }
             }
         }
@@ -257,9 +257,9 @@ namespace ZaldeNo.Skype
                 }
                 else
                 {
-                    // Unrecognised status strings, including null or empty replies, map to Unknown
-                    // instead of throwing.
-                    return SkypeCallStatus.Unknown;
+                    // Unrecognised status strings, including null or empty replies, map to
+                    // Undefined instead of throwing.
+                    return SkypeCallStatus.Undefined;
                 }
             }
         }

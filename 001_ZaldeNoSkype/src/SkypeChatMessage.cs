@@ -96,9 +96,8 @@ namespace ZaldeNo.Skype
 			{
 
 				string cmd = string.Format(CultureInfo.InvariantCulture, "GET CHATMESSAGE {0} FROM_DISPLAYNAME", _messageId.ToString(CultureInfo.InvariantCulture));
-				// This pattern names DISPLAYNAME while the command asks for FROM_DISPLAYNAME; the
-				// reply must match this pattern to be returned.
-				Regex r = new Regex((string.Format(CultureInfo.InvariantCulture, "^CHATMESSAGE {0} DISPLAYNAME" , _messageId.ToString(CultureInfo.InvariantCulture))), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+				// The reply names the property asked, so the pattern names FROM_DISPLAYNAME too.
+				Regex r = new Regex((string.Format(CultureInfo.InvariantCulture, "^CHATMESSAGE {0} FROM_DISPLAYNAME" , _messageId.ToString(CultureInfo.InvariantCulture))), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 				return _skypeWin.SendMessageToSkypeAndWait(cmd,r, 3);
 			}
 		}

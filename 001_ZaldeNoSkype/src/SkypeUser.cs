@@ -194,7 +194,7 @@ using System.Globalization;
                 }
                 else if (string.Compare("3", result, true) == 0)
                 {
-                    return SkypeBuddyStatus.BelongsToBuddyList;
+                    return SkypeBuddyStatus.OnBuddyList;
                 }
                 else
                 {
@@ -218,7 +218,7 @@ using System.Globalization;
                 }
                 else if (string.Compare("FALSE", result, true) == 0)
                 {
-                    return SkypeBlockedStatus.Unblocked;
+                    return SkypeBlockedStatus.NotBlocked;
                 }
                 else
                 {

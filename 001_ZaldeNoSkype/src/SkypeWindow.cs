@@ -315,7 +315,7 @@ namespace ZaldeNo.Skype
 
                 // The unmanaged copy lives only for the duration of the send and is freed right
                 // after. The receiver must not keep the pointer.
-                sbyte* ptr2 = ((sbyte*)(ptr.ToInt32()));
+                sbyte* ptr2 = ((sbyte*)(ptr.ToPointer()));
 
                 SendMessageToSkype(ptr2);
 

@@ -8,7 +8,5 @@ namespace ZaldeNo.Skype {
     /// No explicit values: members take 0 to 3 by position, so inserting or reordering shifts them.
     /// </summary>
     public enum SkypeGender { Male, Female, Unknown, Undefined }
-    public enum SkypeOnlineStatus { Offline, Online, Away, NA, DND, SkypeMe, SkypeOut, Unknown, Undefined }
-    public enum SkypeServiceConnectionState { Offline, Connecting, Pausing, Online, LoggedOut, Undefined}
 
 }

@@ -9,7 +9,7 @@ namespace ZaldeNo.Skype.CallSampleJS
     /// Windows Forms needs a single-threaded apartment for COM-based features like dialogs.
     /// </summary>
     [STAThread]
-    public static void main(string[] args) {
+    public static void Main(string[] args) {
       Application.EnableVisualStyles();
       Application.Run(new Form1());
     }

@@ -9,7 +9,7 @@ namespace ZaldeNo.Skype.ChatSampleJS {
         /// Windows Forms needs a single-threaded apartment for its COM-based features.
         /// </summary>
         [System.STAThread()]
-        public static void main(System.String[] args) {
+        public static void Main(System.String[] args) {
             System.Windows.Forms.Application.EnableVisualStyles();
             System.Windows.Forms.Application.Run(((Form)(new Form1())));
         }

@@ -6,7 +6,7 @@ using com.ms.vjsharp.util;
 namespace ZaldeNo.Skype.ConsoleServerSampleJS {
     [com.ms.vjsharp.cor.JavaFlags(32)]
     public class Program {
-        public static void main(System.String[] args) {
+        public static void Main(System.String[] args) {
             // Runs ObjectImpl's static constructor before any other object is created.
             RuntimeHelpers.RunClassConstructor(typeof(com.ms.vjsharp.lang.ObjectImpl).TypeHandle);
             
