@@ -63,12 +63,7 @@ namespace ZaldeNo.Skype
                 COPYDATASTRUCT data = (COPYDATASTRUCT)Marshal.PtrToStructure(m.LParam, typeof(COPYDATASTRUCT));
                 _incomingMsgQueue.Enqueue(Marshal.PtrToStringAnsi(data.lpData));
                 m.Result = new IntPtr(1);
-                // With no request waiting nothing else reads the queue, so notifications are
-                // handed on here, in the order they came.
-                while (_waitPattern == null && _incomingMsgQueue.Count > 0)
-                {
-                    ProcessNextQueuedMessage();
-                }
+                ProcessQueuedMessages();
                 return;
             }
 
@@ -82,6 +77,23 @@ namespace ZaldeNo.Skype
         {
             Application.DoEvents();
             if (_incomingMsgQueue.Count > 0)
+            {
+                ProcessNextQueuedMessage();
+                // Texts that came with the reply a wait asked for are handed on at the next pump.
+                if (_incomingMsgQueue.Count > 0)
+                {
+                    BeginInvoke(new MethodInvoker(ProcessQueuedMessages));
+                }
+            }
+        }
+
+        /// <summary>
+        /// With no request waiting nothing else reads the queue, so the texts are handed on here,
+        /// in the order they came.
+        /// </summary>
+        private void ProcessQueuedMessages()
+        {
+            while (_waitPattern == null && _incomingMsgQueue.Count > 0 && !IsDisposed)
             {
                 ProcessNextQueuedMessage();
             }
