@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
@@ -234,6 +235,9 @@ namespace ZaldeNo.Skype.Tests
             {
                 Assert.Equal("Starting server...", server.StandardOutput.ReadLine());
                 _standIn.WaitFor("^-> \\d+: PROTOCOL 3$");
+                // The server subscribes once SkypeManager's constructor has returned, just after
+                // the handshake; a message handled before then is not its to print.
+                Thread.Sleep(1000);
                 _standIn.Play("say anna.berg good morning");
                 Task<string> line = server.StandardOutput.ReadLineAsync();
                 Assert.True(line.Wait(15000));
