@@ -49,10 +49,10 @@ namespace SkypeStandIn
             Request("OPEN ADDAFRIEND", m => "OPEN ADDAFRIEND"),
             Request(@"CALL (\S+)", m => PlaceCall(m.Groups[1].Value)),
             Request(@"SET CALL (\d+) STATUS (\S+)", m => SetCallStatus(m)),
-            Request(@"GET CALL (\d+) (\S+)", m => GetCall(m)),
+            Request(@"GET CALL (\d+) (\S+)", m => GetProperty("CALL", Calls, m, "ERROR 12 Unknown call", "ERROR 13 Invalid PROP")),
             Request(@"MESSAGE (\S+) (.*)", m => SendChatMessage(m.Groups[1].Value, m.Groups[2].Value)),
             Request(@"SET CHATMESSAGE (\d+) SEEN", m => MarkSeen(m)),
-            Request(@"GET CHATMESSAGE (\d+) (\S+)", m => GetChatMessage(m)),
+            Request(@"GET CHATMESSAGE (\d+) (\S+)", m => GetProperty("CHATMESSAGE", Messages, m, "ERROR 15 Unknown message", "ERROR 106 Invalid PROP")),
             Request(@"GET USER (\S+) (\S+)", m => GetUser(m.Groups[1].Value, m.Groups[2].Value.ToUpperInvariant())),
         };
 
@@ -309,16 +309,19 @@ namespace SkypeStandIn
             return string.Format(CultureInfo.InvariantCulture, "CALL {0} STATUS {1}", id, Calls[id]["STATUS"]);
         }
 
-        private static string GetCall(Match m)
+        /// <summary>
+        /// Answers GET CALL or GET CHATMESSAGE: the object, id and property, then the value.
+        /// </summary>
+        private static string GetProperty(string kind, Dictionary<int, Dictionary<string, string>> table, Match m, string unknown, string invalid)
         {
             int id = int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
             string property = m.Groups[2].Value.ToUpperInvariant();
             string value;
-            if (!Calls.ContainsKey(id))
+            if (!table.ContainsKey(id))
             {
-                return "ERROR 12 Unknown call";
+                return unknown;
             }
-            return Calls[id].TryGetValue(property, out value) ? string.Format(CultureInfo.InvariantCulture, "CALL {0} {1} {2}", id, property, value) : "ERROR 13 Invalid PROP";
+            return table[id].TryGetValue(property, out value) ? string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", kind, id, property, value) : invalid;
         }
 
         private static int NewChatMessage(string from, string to, string body, string status)
@@ -353,18 +356,6 @@ namespace SkypeStandIn
             }
             Messages[id]["STATUS"] = "READ";
             return string.Format(CultureInfo.InvariantCulture, "CHATMESSAGE {0} STATUS READ", id);
-        }
-
-        private static string GetChatMessage(Match m)
-        {
-            int id = int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
-            string property = m.Groups[2].Value.ToUpperInvariant();
-            string value;
-            if (!Messages.ContainsKey(id))
-            {
-                return "ERROR 15 Unknown message";
-            }
-            return Messages[id].TryGetValue(property, out value) ? string.Format(CultureInfo.InvariantCulture, "CHATMESSAGE {0} {1} {2}", id, property, value) : "ERROR 106 Invalid PROP";
         }
 
         /// <summary>
