@@ -11,7 +11,7 @@
  *   COPYDATA <target> <sender> <byte count>\n<the text's bytes>
  *
  * A ClientMessage carries its data as 32-bit values, so the COPYDATASTRUCT and its text are
- * mapped below 2 GiB (MAP_32BIT), where a pointer fits in one.
+ * mapped below 2 GiB, where a pointer fits in one (map_low).
  */
 #include <X11/Xlib.h>
 #include <arpa/inet.h>
@@ -27,6 +27,10 @@
 #define FIRST_REGISTERED_MESSAGE 0xC000
 #define MAX_REGISTERED_MESSAGES 0x4000
 #define DEFAULT_PORT 33033
+/* Where map_low looks for room, one step at a time. */
+#define LOW_START 0x10000000UL
+#define LOW_END 0x80000000UL
+#define LOW_STEP 0x10000UL
 /* Texts posted into the window stay allocated until this many later ones have come. */
 #define KEPT_TEXTS 256
 
@@ -84,6 +88,21 @@ static void post(long window, long message, long wparam, long lparam)
     XSync(display, False);
 }
 
+/* Maps size bytes at the first free hint below LOW_END; MAP_FIXED_NOREPLACE refuses a hint whose
+ * range is taken, and a kernel that takes the flag only as a hint may map elsewhere. */
+static void *map_low(size_t size)
+{
+    unsigned long hint;
+    for (hint = LOW_START; hint + size <= LOW_END; hint += LOW_STEP) {
+        void *address = mmap((void *)hint, size, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS | MAP_FIXED_NOREPLACE, -1, 0);
+        if (address == (void *)hint)
+            return address;
+        if (address != MAP_FAILED)
+            munmap(address, size);
+    }
+    return MAP_FAILED;
+}
+
 /* Reads what the stand-in sends and posts each message into its window. */
 static void *reader(void *arg)
 {
@@ -100,7 +119,7 @@ static void *reader(void *arg)
             post(target, RegisterWindowMessageA(name), first, second);
         } else if (sscanf(line, "COPYDATA %ld %ld %ld", &target, &first, &second) == 3 && second >= 0) {
             size_t size = sizeof(COPYDATASTRUCT) + second + 1;
-            COPYDATASTRUCT *data = mmap(NULL, size, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS | MAP_32BIT, -1, 0);
+            COPYDATASTRUCT *data = map_low(size);
             char *text = (char *)(data + 1);
             if (data == MAP_FAILED)
                 break;
