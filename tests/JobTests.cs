@@ -143,8 +143,9 @@ namespace ZaldeNo.Skype.Tests
             using (SkypeManager skype = new SkypeManager())
             {
                 SkypeChatMessage received = null;
+                string bodies = "";
                 bool changed = false;
-                skype.IncomingChatMessage += (sender, e) => received = e.Message;
+                skype.IncomingChatMessage += (sender, e) => { received = e.Message; bodies += received.Body + ";"; };
 
                 SkypeChatMessage sent = skype.SendChatMessage("anna.berg", "see you");
                 sent.ChatMessageStatusChanged += (sender, e) => changed = true;
@@ -152,10 +153,12 @@ namespace ZaldeNo.Skype.Tests
                 StandIn.PumpUntil(() => changed);
                 Assert.Equal(SkypeChatMessageStatus.Sent, sent.Status);
 
+                // Two messages that come together are handed on one after the other.
+                _standIn.Play("say anna.berg first", false);
                 _standIn.Play("say ben.okafor hello there");
-                StandIn.PumpUntil(() => received != null);
-                Assert.Equal("hello there", received.Body);
+                StandIn.PumpUntil(() => bodies == "first;hello there;");
                 Assert.Equal("Ben", received.FromDisplayName);
+                Assert.InRange((DateTime)received.Timestamp, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
                 _standIn.WaitFor(": SET CHATMESSAGE " + received.MessageId + " SEEN$");
             }
         }

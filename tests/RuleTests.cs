@@ -116,8 +116,9 @@ namespace ZaldeNo.Skype.Tests
                 Assert.Throws<SkypeErrorMessageException>(() => skype.Call("nobody"));
                 string failure = string.Format("GET CALL {0} FAILUREREASON", call.CallId);
                 Assert.Throws<SkypeErrorMessageException>(() => window.SendMessageToSkypeAndWait(failure, new Regex("^NOTHING"), 1));
-                Exception unexpected = Assert.Throws<SkypeErrorMessageException>(() => window.SendMessageToSkypeAndWait("GET SKYPEVERSION", new Regex("^NOTHING"), 1));
-                Assert.Equal("ERROR", unexpected.Message);
+                // A notification that comes before the reply is handed on and the wait goes on.
+                _standIn.Play("conn ONLINE", false);
+                Assert.Equal("1.4.0.84", window.SendMessageToSkypeAndWait("GET SKYPEVERSION", new Regex("^SKYPEVERSION"), 1));
                 call.HangUp();
             }
         }

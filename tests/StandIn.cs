@@ -45,28 +45,33 @@ namespace ZaldeNo.Skype.Tests
         }
 
         /// <summary>
-        /// Pumps this thread's window messages until the condition holds.
+        /// Pumps this thread's window messages until the condition holds; with pump false it only
+        /// waits, and what came stays unread.
         /// </summary>
-        internal static void PumpUntil(Func<bool> done)
+        internal static void PumpUntil(Func<bool> done, bool pump = true)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(15);
             while (!done())
             {
                 Assert.True(DateTime.UtcNow < end, "timed out");
-                Application.DoEvents();
+                if (pump)
+                {
+                    Application.DoEvents();
+                }
                 Thread.Sleep(10);
             }
         }
 
         /// <summary>
-        /// Plays a command and waits until its notification has gone to the windows attached.
+        /// Plays a command and waits until its notification has gone to the windows attached; with
+        /// pump false the windows have not read it yet.
         /// </summary>
-        public void Play(string command)
+        public void Play(string command, bool pump = true)
         {
             Forget();
             _process.StandardInput.WriteLine(command);
             _process.StandardInput.Flush();
-            WaitFor("^-> ");
+            WaitFor("^-> ", pump);
         }
 
         /// <summary>
@@ -83,7 +88,7 @@ namespace ZaldeNo.Skype.Tests
         /// <summary>
         /// Waits, pumping, for a printed line that matches; gives it and the lines after it.
         /// </summary>
-        public string[] WaitFor(string pattern)
+        public string[] WaitFor(string pattern, bool pump = true)
         {
             string[] seen = null;
             PumpUntil(() =>
@@ -93,7 +98,7 @@ namespace ZaldeNo.Skype.Tests
                     seen = _lines.SkipWhile(line => !Regex.IsMatch(line, pattern)).ToArray();
                 }
                 return seen.Length > 0;
-            });
+            }, pump);
             return seen;
         }
 

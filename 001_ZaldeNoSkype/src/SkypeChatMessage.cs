@@ -70,9 +70,9 @@ namespace ZaldeNo.Skype
 			{
 				string cmd = string.Format(CultureInfo.InvariantCulture, "GET CHATMESSAGE {0} TIMESTAMP", _messageId.ToString(CultureInfo.InvariantCulture));
 				Regex r = new Regex((string.Format(CultureInfo.InvariantCulture, "^CHATMESSAGE {0} TIMESTAMP", _messageId.ToString(CultureInfo.InvariantCulture))), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-				// The reply text is parsed as a DateTime with invariant culture rules and returned
-				// boxed as a ValueType, so callers must cast it back to DateTime.
-				return Convert.ToDateTime(_skypeWin.SendMessageToSkypeAndWait(cmd,r, 3), CultureInfo.InvariantCulture);
+				// The reply gives seconds since 1970-01-01 UTC; the UTC DateTime is returned boxed
+				// as a ValueType, so callers must cast it back to DateTime.
+				return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(Convert.ToInt64(_skypeWin.SendMessageToSkypeAndWait(cmd,r, 3), CultureInfo.InvariantCulture));
 			}
 		}
 		/// <summary>

@@ -71,19 +71,34 @@ namespace ZaldeNo.Skype
         }
 
         /// <summary>
-        /// Pumps this thread's window messages, then hands on the next text that came, if any.
+        /// Pumps this thread's window messages, then hands on the texts that came.
+        /// While a request waits, only its reply or an error is taken; the other texts stay
+        /// queued in order, since their handlers may send requests and wait in turn.
         /// </summary>
         private void CheckForAndProcessNextMessage()
         {
             Application.DoEvents();
-            if (_incomingMsgQueue.Count > 0)
+            if (_waitPattern == null)
             {
-                ProcessNextQueuedMessage();
-                // Texts that came with the reply a wait asked for are handed on at the next pump.
-                if (_incomingMsgQueue.Count > 0)
+                ProcessQueuedMessages();
+                return;
+            }
+            for (int count = _incomingMsgQueue.Count; count > 0; count--)
+            {
+                string text = (string)_incomingMsgQueue.Dequeue();
+                if (_returnString == null && (_waitPattern.IsMatch(text) || new SkypeApiMessage(text).Type == SkypeApiMessageType.ErrorMessage))
                 {
-                    BeginInvoke(new MethodInvoker(ProcessQueuedMessages));
+                    OnAPIMessageReceived(new SkypeApiMessage(text));
                 }
+                else
+                {
+                    _incomingMsgQueue.Enqueue(text);
+                }
+            }
+            // The texts kept back are handed on at the next pump, once the wait has its answer.
+            if (_returnString != null && _incomingMsgQueue.Count > 0)
+            {
+                BeginInvoke(new MethodInvoker(ProcessQueuedMessages));
             }
         }
 

@@ -347,10 +347,8 @@ namespace ZaldeNo.Skype
                 else        // someone is waiting, but the message was out of sequence
                 {
                     System.Diagnostics.Debug.WriteLine(string.Format("OMR_NotWaiting_OutOfBand: {0}", msg.Message));
-                    // A non-matching message ends the current wait with "ERROR". The waiting
-                    // caller then throws SkypeErrorMessageException, and the message is still
-                    // passed to out-of-band handlers.
-                    _returnString = "ERROR";
+                    // A non-matching message leaves the current wait running; it is passed to
+                    // out-of-band handlers.
                     this.OnApiOutOfBandMessageReceived(msg);
                 }
             }
@@ -437,6 +435,7 @@ namespace ZaldeNo.Skype
                 }
 
                 string setting = (string)RegistryKey1.GetValue("SkypePath");
+                RegistryKey1.Close();
 
                 if (setting != null)
                 {

@@ -330,7 +330,7 @@ namespace SkypeStandIn
             Messages[id] = new Dictionary<string, string>
             {
                 { "CHATNAME", string.Format(CultureInfo.InvariantCulture, "#{0}/${1}", from, to) },
-                { "TIMESTAMP", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) },
+                { "TIMESTAMP", DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString(CultureInfo.InvariantCulture) },
                 { "FROM_HANDLE", from }, { "FROM_DISPLAYNAME", Users[from]["DISPLAYNAME"] }, { "TYPE", "SAID" },
                 { "USERS", from + " " + to }, { "LEAVEREASON", "" }, { "BODY", body }, { "STATUS", status },
             };
