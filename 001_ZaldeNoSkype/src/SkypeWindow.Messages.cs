@@ -86,9 +86,10 @@ namespace ZaldeNo.Skype
             for (int count = _incomingMsgQueue.Count; count > 0; count--)
             {
                 string text = (string)_incomingMsgQueue.Dequeue();
-                if (_returnString == null && (_waitPattern.IsMatch(text) || new SkypeApiMessage(text).Type == SkypeApiMessageType.ErrorMessage))
+                SkypeApiMessage message = new SkypeApiMessage(text);
+                if (_returnString == null && (_waitPattern.IsMatch(text) || message.Type == SkypeApiMessageType.ErrorMessage))
                 {
-                    OnAPIMessageReceived(new SkypeApiMessage(text));
+                    OnAPIMessageReceived(message);
                 }
                 else
                 {
@@ -110,13 +111,8 @@ namespace ZaldeNo.Skype
         {
             while (_waitPattern == null && _incomingMsgQueue.Count > 0 && !IsDisposed)
             {
-                ProcessNextQueuedMessage();
+                OnAPIMessageReceived(new SkypeApiMessage((string)_incomingMsgQueue.Dequeue()));
             }
-        }
-
-        private void ProcessNextQueuedMessage()
-        {
-            OnAPIMessageReceived(new SkypeApiMessage((string)_incomingMsgQueue.Dequeue()));
         }
 
         /// <summary>
