@@ -14,9 +14,9 @@ dotnet build ZaldeNo.Skype.slnx -nologo -v q
 case "$1" in
     build) exit 0 ;;
     test) ;;
-    002) program=002_ZaldeNoSkypeCallSampleJS/bin/Debug/net48/ZaldeNo.Skype.CallSampleJS.exe ;;
-    003) program=003_ZaldeNoSkypeChatSampleJS/bin/Debug/net48/ZaldeNo.Skype.ChatSampleJS.exe ;;
-    004) program=004_ZaldeNoSkypeConsoleServerSampleJ/bin/Debug/net48/ZaldeNo.Skype.ConsoleServerSampleJS.exe ;;
+    002) program=ZaldeNo.Skype.CallSampleJS/bin/Debug/net48/ZaldeNo.Skype.CallSampleJS.exe ;;
+    003) program=ZaldeNo.Skype.ChatSampleJS/bin/Debug/net48/ZaldeNo.Skype.ChatSampleJS.exe ;;
+    004) program=ZaldeNo.Skype.ConsoleServerSampleJS/bin/Debug/net48/ZaldeNo.Skype.ConsoleServerSampleJS.exe ;;
     *) echo "usage: $0 build|test|002|003|004" >&2; exit 2 ;;
 esac
 
