@@ -34,10 +34,10 @@ namespace ZaldeNo.Skype
         public void Answer()
         {
             //set up parse string
-            String skypeResponse = String.Format(CultureInfo.InvariantCulture, "SET CALL {0} STATUS INPROGRESS", _callId.ToString(CultureInfo.InvariantCulture));
+            String skypeRequest = String.Format(CultureInfo.InvariantCulture, "SET CALL {0} STATUS INPROGRESS", _callId.ToString(CultureInfo.InvariantCulture));
 
             //parse what we send to skype
-            _skypeWin.SendMessageToSkype(skypeResponse);
+            _skypeWin.SendMessageToSkype(skypeRequest);
         }
 
         /// <summary>
@@ -48,10 +48,10 @@ namespace ZaldeNo.Skype
         public void Hold()
         {
             //set up parse string
-            String skypeResponse = String.Format(CultureInfo.InvariantCulture, "SET CALL {0} STATUS ONHOLD", _callId.ToString(CultureInfo.InvariantCulture));
+            String skypeRequest = String.Format(CultureInfo.InvariantCulture, "SET CALL {0} STATUS ONHOLD", _callId.ToString(CultureInfo.InvariantCulture));
 
             //parse what we send to skype
-            _skypeWin.SendMessageToSkype(skypeResponse);
+            _skypeWin.SendMessageToSkype(skypeRequest);
         }
 
         /// <summary>
@@ -60,10 +60,10 @@ namespace ZaldeNo.Skype
         public void HangUp()
         {
             //set up parse string
-            String skypeResponse = String.Format(CultureInfo.InvariantCulture, "SET CALL {0} STATUS FINISHED", _callId.ToString(CultureInfo.InvariantCulture));
+            String skypeRequest = String.Format(CultureInfo.InvariantCulture, "SET CALL {0} STATUS FINISHED", _callId.ToString(CultureInfo.InvariantCulture));
 
             //parse what we send to skype
-            _skypeWin.SendMessageToSkype(skypeResponse);
+            _skypeWin.SendMessageToSkype(skypeRequest);
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace ZaldeNo.Skype
             get
             {
                 //set up parse string
-                String skypeResponse = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} PARTNER_HANDLE", _callId.ToString(CultureInfo.InvariantCulture));
+                String skypeRequest = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} PARTNER_HANDLE", _callId.ToString(CultureInfo.InvariantCulture));
 
                 //set up regular expression to parse the message that gets sent back
                 String skypeRegex = String.Format(CultureInfo.InvariantCulture, "CALL {0} PARTNER_HANDLE", _callId.ToString(CultureInfo.InvariantCulture));
@@ -95,7 +95,7 @@ namespace ZaldeNo.Skype
                 Regex getPartnerHandleRegex = new Regex(skypeRegex, (RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
 
                 //parse what we send to skype
-                return _skypeWin.SendMessageToSkypeAndWait(skypeResponse, getPartnerHandleRegex, 3);
+                return _skypeWin.SendMessageToSkypeAndWait(skypeRequest, getPartnerHandleRegex, 3);
             }
         }
 
@@ -107,7 +107,7 @@ namespace ZaldeNo.Skype
             get
             {
                 //set up parse string
-                String skypeResponse = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} PARTNER_DISPNAME", _callId.ToString(CultureInfo.InvariantCulture));
+                String skypeRequest = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} PARTNER_DISPNAME", _callId.ToString(CultureInfo.InvariantCulture));
 
                 //set up regular expression to parse the message that gets sent back
                 String skypeRegex = String.Format(CultureInfo.InvariantCulture, "CALL {0} PARTNER_DISPNAME", _callId.ToString(CultureInfo.InvariantCulture));
@@ -117,7 +117,7 @@ namespace ZaldeNo.Skype
                 Regex getPartnerDNRegex = new Regex(skypeRegex, (RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
 
                 //parse what we send to skype
-                return _skypeWin.SendMessageToSkypeAndWait(skypeResponse, getPartnerDNRegex, 3);
+                return _skypeWin.SendMessageToSkypeAndWait(skypeRequest, getPartnerDNRegex, 3);
             }
         }
 
@@ -130,7 +130,7 @@ namespace ZaldeNo.Skype
             get
             {
                 //set up parse string
-                String skypeResponse = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} CONF_ID", _callId.ToString(CultureInfo.InvariantCulture));
+                String skypeRequest = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} CONF_ID", _callId.ToString(CultureInfo.InvariantCulture));
 
                 //set up regular expression to parse the message that gets sent back
                 String skypeRegex = String.Format(CultureInfo.InvariantCulture, "CALL {0} CONF_ID", _callId.ToString(CultureInfo.InvariantCulture));
@@ -140,7 +140,7 @@ namespace ZaldeNo.Skype
                 Regex getConfIdRegex = new Regex(skypeRegex, (RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
 
                 //parse what we send to skype
-                return Convert.ToInt32(_skypeWin.SendMessageToSkypeAndWait(skypeResponse, getConfIdRegex, 3), CultureInfo.InvariantCulture);
+                return Convert.ToInt32(_skypeWin.SendMessageToSkypeAndWait(skypeRequest, getConfIdRegex, 3), CultureInfo.InvariantCulture);
             }
         }
 
@@ -152,7 +152,7 @@ namespace ZaldeNo.Skype
             get
             {
                 //set up parse string
-                String skypeResponse = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} TYPE", _callId.ToString(CultureInfo.InvariantCulture));
+                String skypeRequest = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} TYPE", _callId.ToString(CultureInfo.InvariantCulture));
 
                 //set up regular expression to parse the message that gets sent back
                 String skypeRegex = String.Format(CultureInfo.InvariantCulture, "CALL {0} TYPE", _callId.ToString(CultureInfo.InvariantCulture));
@@ -161,7 +161,7 @@ namespace ZaldeNo.Skype
                 Regex getTypeRegex = new Regex(skypeRegex, (RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
 
                 //parse what we send to skype
-                String retString = _skypeWin.SendMessageToSkypeAndWait(skypeResponse, getTypeRegex, 3);
+                String retString = _skypeWin.SendMessageToSkypeAndWait(skypeRequest, getTypeRegex, 3);
 
                 // Any reply not among the four known type strings, including null or empty, falls
                 // through to SkypeCallType.Undefined rather than throwing.
@@ -196,7 +196,7 @@ namespace ZaldeNo.Skype
             get
             {
                 //set up parse string
-                String skypeResponse = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} STATUS", _callId.ToString(CultureInfo.InvariantCulture));
+                String skypeRequest = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} STATUS", _callId.ToString(CultureInfo.InvariantCulture));
 
                 //set up regular expression to parse the message that gets sent back
                 String skypeRegex = String.Format(CultureInfo.InvariantCulture, "CALL {0} STATUS", _callId.ToString(CultureInfo.InvariantCulture));
@@ -205,7 +205,7 @@ namespace ZaldeNo.Skype
                 Regex getStatusRegex = new Regex(skypeRegex, (RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
 
                 //parse what we send to skype
-                string retString = _skypeWin.SendMessageToSkypeAndWait(skypeResponse, getStatusRegex, 3);
+                string retString = _skypeWin.SendMessageToSkypeAndWait(skypeRequest, getStatusRegex, 3);
 
                 if (String.Compare("UNPLACED", retString, true, CultureInfo.InvariantCulture) == 0)
                 {
@@ -272,7 +272,7 @@ namespace ZaldeNo.Skype
             get
             {
                 //set up parse string
-                String skypeResponse = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} FAILUREREASON", _callId.ToString(CultureInfo.InvariantCulture));
+                String skypeRequest = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} FAILUREREASON", _callId.ToString(CultureInfo.InvariantCulture));
 
                 //set up regular expression to parse the message that gets sent back
                 String skypeRegex = String.Format(CultureInfo.InvariantCulture, "CALL {0} FAILUREREASON", _callId.ToString(CultureInfo.InvariantCulture));
@@ -281,7 +281,7 @@ namespace ZaldeNo.Skype
                 Regex getFailureReasonRegex = new Regex(skypeRegex, (RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
 
                 //parse what we send to skype
-                return Convert.ToInt32(_skypeWin.SendMessageToSkypeAndWait(skypeResponse, getFailureReasonRegex, 3), CultureInfo.InvariantCulture);
+                return Convert.ToInt32(_skypeWin.SendMessageToSkypeAndWait(skypeRequest, getFailureReasonRegex, 3), CultureInfo.InvariantCulture);
             }
         }
 
@@ -294,14 +294,14 @@ namespace ZaldeNo.Skype
             get
             {
                 //set up parse string
-                String skypeResponse = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} SUBJECT", _callId.ToString(CultureInfo.InvariantCulture));
+                String skypeRequest = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} SUBJECT", _callId.ToString(CultureInfo.InvariantCulture));
 
                 //set up regular expression to parse the message that gets sent back
                 String skypeRegex = String.Format(CultureInfo.InvariantCulture, "CALL {0} SUBJECT", _callId.ToString(CultureInfo.InvariantCulture));
                 Regex getSubjectRegex = new Regex(skypeRegex, (RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
 
                 //parse what we send to skype
-                return _skypeWin.SendMessageToSkypeAndWait(skypeResponse, getSubjectRegex, 3);
+                return _skypeWin.SendMessageToSkypeAndWait(skypeRequest, getSubjectRegex, 3);
             }
         }
 
@@ -319,14 +319,14 @@ namespace ZaldeNo.Skype
             get
             {
                 //set up parse string
-                String skypeResponse = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} PSTN_NUMBER", _callId.ToString(CultureInfo.InvariantCulture));
+                String skypeRequest = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} PSTN_NUMBER", _callId.ToString(CultureInfo.InvariantCulture));
 
                 //set up regular expression to parse the message that gets sent back
                 String skypeRegex = String.Format(CultureInfo.InvariantCulture, "CALL {0} PSTN_NUMBER", _callId.ToString(CultureInfo.InvariantCulture));
                 Regex getPstnRegex = new Regex(skypeRegex, (RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
 
                 //parse what we send to skype
-                return _skypeWin.SendMessageToSkypeAndWait(skypeResponse, getPstnRegex, 3);
+                return _skypeWin.SendMessageToSkypeAndWait(skypeRequest, getPstnRegex, 3);
             }
         }
 
@@ -338,7 +338,7 @@ namespace ZaldeNo.Skype
             get
             {
                 //set up parse string
-                String skypeResponse = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} DURATION", _callId.ToString(CultureInfo.InvariantCulture));
+                String skypeRequest = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} DURATION", _callId.ToString(CultureInfo.InvariantCulture));
 
                 //set up regular expression to parse the message that gets sent back
                 String skypeRegex = String.Format(CultureInfo.InvariantCulture, "CALL {0} DURATION", _callId.ToString(CultureInfo.InvariantCulture));
@@ -347,7 +347,7 @@ namespace ZaldeNo.Skype
                 Regex getDurationRegex = new Regex(skypeRegex, (RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
 
                 //parse what we send to skype
-                return Convert.ToInt32(_skypeWin.SendMessageToSkypeAndWait(skypeResponse, getDurationRegex, 3), CultureInfo.InvariantCulture);
+                return Convert.ToInt32(_skypeWin.SendMessageToSkypeAndWait(skypeRequest, getDurationRegex, 3), CultureInfo.InvariantCulture);
             }
         }
 
@@ -359,14 +359,14 @@ namespace ZaldeNo.Skype
             get
             {
                 //set up parse string
-                String skypeResponse = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} PSTN_STATUS", _callId.ToString(CultureInfo.InvariantCulture));
+                String skypeRequest = String.Format(CultureInfo.InvariantCulture, "GET CALL {0} PSTN_STATUS", _callId.ToString(CultureInfo.InvariantCulture));
 
                 //set up regular expression to parse the message that gets sent back
                 String skypeRegex = String.Format(CultureInfo.InvariantCulture, "CALL {0} PSTN_STATUS", _callId.ToString(CultureInfo.InvariantCulture));
                 Regex getPstnStatusRegex = new Regex(skypeRegex, (RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
 
                 //parse what we send to skype
-                return _skypeWin.SendMessageToSkypeAndWait(skypeResponse, getPstnStatusRegex, 3);
+                return _skypeWin.SendMessageToSkypeAndWait(skypeRequest, getPstnStatusRegex, 3);
             }
         }
 

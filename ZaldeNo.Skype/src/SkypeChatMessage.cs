@@ -174,10 +174,10 @@ namespace ZaldeNo.Skype
 		{
 			// Copying the delegate first means a handler removed on another thread between the
 			// null check and the call cannot cause a null reference.
-			ChatMessageStatusChangedEventHandler temp = ChatMessageStatusChanged;
+			ChatMessageStatusChangedEventHandler handler = ChatMessageStatusChanged;
 			EventArgs e = new EventArgs();
-			if (temp != null) 
-				temp(this, e);
+			if (handler != null) 
+				handler(this, e);
 		}
 
 

@@ -182,7 +182,7 @@ namespace ZaldeNo.Skype {
                 _skypeWin.SendMessageToSkypeAndWait(message, pattern, 1);
             } 
             get { 
-                string message = string.Format(CultureInfo.InvariantCulture, "GET CURRENTUSERHANDLE");
+                string message = "GET CURRENTUSERHANDLE";
                 Regex pattern = new Regex("CURRENTUSERHANDLE", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
                 return _skypeWin.SendMessageToSkypeAndWait(message, pattern, 1);
             }
@@ -213,37 +213,37 @@ namespace ZaldeNo.Skype {
                 Regex pattern = new Regex("USERS ", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase); 
                 
                 // Make sure we wait until we get the contact list back
-                string text1 = _skypeWin.SendMessageToSkypeAndWait(message, pattern, 1, true); 
+                string reply = _skypeWin.SendMessageToSkypeAndWait(message, pattern, 1, true); 
                                     
-                string[] users = ParseUserList(text1);
+                string[] users = ParseUserList(reply);
 
                 // An empty reply means no contacts, so an empty array is returned rather than
                 // null; ParseUserList would give zero entries for it as well.
-                if (0 == string.Compare(text1, string.Empty, true)) {
+                if (0 == string.Compare(reply, string.Empty, true)) {
                     return new SkypeUser[0];
                 }
 
                 // Every non-empty handle fills one slot, so q moves in step with i and the array
                 // has no gaps.
-                SkypeUser[] Users = new SkypeUser[users.Length];            
+                SkypeUser[] contacts = new SkypeUser[users.Length];            
                 int q = 0; 
                 for (int i = 0; i < users.Length; i++) { 
                     string userhandle = users[i];                                        
                     // An already tracked SkypeUser is handed back, so ContactStatusChanged
                     // messages reach the same object the caller holds.
                     if (!_userHashtable.ContainsKey(userhandle)) { 
-                        Users[q] = new SkypeUser(userhandle ,_skypeWin);                        
+                        contacts[q] = new SkypeUser(userhandle ,_skypeWin);                        
                         // Hashtable.Add throws on a duplicate key, and the ContainsKey check above
                         // keeps a handle from being added twice.
-                        _userHashtable.Add(userhandle, Users[q]);                        
+                        _userHashtable.Add(userhandle, contacts[q]);                        
                         q++;
                     } else {                         
-                        Users[q] = (SkypeUser) _userHashtable[userhandle];                        
+                        contacts[q] = (SkypeUser) _userHashtable[userhandle];                        
                         q++;
                     }                    
                 } 
 
-                return Users; 
+                return contacts; 
             } 
         }             
 
@@ -272,7 +272,7 @@ namespace ZaldeNo.Skype {
         public void AddContact() { 
             // This also sends without waiting. Any contact the user adds arrives later as a
             // ContactAdded message.
-            string message = string.Format(CultureInfo.InvariantCulture, "OPEN ADDAFRIEND");
+            string message = "OPEN ADDAFRIEND";
             _skypeWin.SendMessageToSkype(message);        
         }      
          
@@ -298,14 +298,14 @@ namespace ZaldeNo.Skype {
             // so later requests keep the caller's timeout.
             _skypeWin.Timeout = CALL_TIMEOUT;
 
-            string text1 = _skypeWin.SendMessageToSkypeAndWait(message, pattern, 1);
+            string reply = _skypeWin.SendMessageToSkypeAndWait(message, pattern, 1);
             _skypeWin.Timeout = oldTimeout;
 
             string separators = " ,";            
             // The first word of the reply is read as the numeric call ID; for a reply of "42
             // STATUS ROUTING" the ID is 42. Convert.ToInt32 throws a FormatException if that word
             // is not a number.
-            string[] words = text1.Split(separators.ToCharArray());
+            string[] words = reply.Split(separators.ToCharArray());
             if (words.Length > 0) {                
                 callID = Convert.ToInt32(words[0], CultureInfo.InvariantCulture);
                 call = new SkypeCall(callID ,_skypeWin);                
@@ -343,12 +343,12 @@ namespace ZaldeNo.Skype {
             // client as one command.
             string apiMessage = string.Format(CultureInfo.InvariantCulture, "MESSAGE {0} {1}", handle, message);
             Regex pattern = new Regex("CHATMESSAGE [0-9]+ STATUS SENDING",RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
-            string text1 = _skypeWin.SendMessageToSkypeAndWait(apiMessage, pattern, 1);
+            string reply = _skypeWin.SendMessageToSkypeAndWait(apiMessage, pattern, 1);
 
             string separators = " ,";            
             // As in Call, the first word must be the numeric message ID, for example 17 from "17
             // STATUS SENDING".
-            string[] words = text1.Split(separators.ToCharArray());            
+            string[] words = reply.Split(separators.ToCharArray());            
             if (words.Length > 0) {                
                 chatMessageId = Convert.ToInt32(words[0], CultureInfo.InvariantCulture);
                 mesg = new SkypeChatMessage(chatMessageId ,_skypeWin);                
@@ -386,20 +386,20 @@ namespace ZaldeNo.Skype {
 
         private void OnSkypeApiMessage(object sender, SkypeApiOutOfBandMessageEventArgs e) {            
             SkypeApiMessage message = e.Message;            
-            int argCount;
+            int argIndex;
             string[] args;
             SkypeCall skypeCall;
             int callID;
-            string hashValue;
+            string hashKey;
             SkypeChatMessage skypeMsg;
             switch (message.Type) {
                 case SkypeApiMessageType.ChatMessageStatusChanged:
-                    hashValue = message.ID.ToString(CultureInfo.InvariantCulture);
+                    hashKey = message.ID.ToString(CultureInfo.InvariantCulture);
                     // Message IDs are stored as invariant decimal strings, the same form used by
                     // SendChatMessage, so the lookup finds messages this library sent.
-                    if (_chatMessageHashtable.ContainsKey(hashValue)) {
+                    if (_chatMessageHashtable.ContainsKey(hashKey)) {
                         //ChatMessage already exists in hashtable.
-                        ((SkypeChatMessage) _chatMessageHashtable[hashValue]).OnChatMessageStatusChanged();
+                        ((SkypeChatMessage) _chatMessageHashtable[hashKey]).OnChatMessageStatusChanged();
                     } else {                        
                         //ChatMessage does not exist, but we've already arrived and therefore were
                         //not the cause of the message.  This is an incoming message, so we must
@@ -415,7 +415,7 @@ namespace ZaldeNo.Skype {
                             // The message is marked seen first, then added before the event is
                             // raised, so any further status change for the same ID goes to
                             // OnChatMessageStatusChanged and does not raise the event again.
-                            _chatMessageHashtable.Add(hashValue, skypeMsg);
+                            _chatMessageHashtable.Add(hashKey, skypeMsg);
                             OnIncomingChatMessage(skypeMsg);
                         } else {
                             //Do nothing, since this is a message that was sent by the
@@ -478,10 +478,10 @@ namespace ZaldeNo.Skype {
                     callID = message.ID;
                     // The key uses the same invariant decimal form as Call, so calls placed here
                     // are found.
-                    hashValue = callID.ToString(CultureInfo.InvariantCulture);
-                    if (_callHashtable.ContainsKey(hashValue)) {
+                    hashKey = callID.ToString(CultureInfo.InvariantCulture);
+                    if (_callHashtable.ContainsKey(hashKey)) {
                         //Call already exists in hashtable.
-                        ((SkypeCall) _callHashtable[hashValue]).OnCallStatusChanged();
+                        ((SkypeCall) _callHashtable[hashKey]).OnCallStatusChanged();
                     } else {                        
                         //Call does not exist, but we've already arrived and therefore were
                         //not the cause of the message.  This is an incoming call, so we must
@@ -489,19 +489,19 @@ namespace ZaldeNo.Skype {
                         skypeCall = new SkypeCall(message.ID, _skypeWin);
                         // This SkypeUser is built fresh from the partner handle and is not taken
                         // from or added to the user table.
-                        SkypeUser calleeUser = new SkypeUser(skypeCall.PartnerHandle, _skypeWin);                                                
+                        SkypeUser partner = new SkypeUser(skypeCall.PartnerHandle, _skypeWin);                                                
 
                         // The call is tracked before its type is checked, so later messages for
                         // it, of any type, only update this object. An incoming call is raised
                         // once, on the first status message with an unknown ID.
-                        _callHashtable.Add(hashValue, skypeCall);
+                        _callHashtable.Add(hashKey, skypeCall);
                         SkypeCallType callType = skypeCall.Type;
                         // Only IncomingPstn and IncomingP2P raise IncomingCall. Outgoing or
                         // Undefined calls started elsewhere are tracked silently.
                         switch (callType) {
                             case SkypeCallType.IncomingPstn:
                             case SkypeCallType.IncomingP2P:
-                                OnIncomingCall(skypeCall, calleeUser);
+                                OnIncomingCall(skypeCall, partner);
                                 break;
                             default:
                                 break;
@@ -515,8 +515,7 @@ namespace ZaldeNo.Skype {
                     // A zero count still raises SearchResults, with an empty array, so listeners
                     // always get an answer.
                     if (resultCount == 0) {
-                        SkypeUser[] userListTmp = new SkypeUser[0];
-                        OnSearchResults(userListTmp);
+                        OnSearchResults(new SkypeUser[0]);
                     } else {
                         // The array is sized by the reported count. Slots stay null when fewer
                         // non-empty names follow, and the number of non-empty names must not go
@@ -524,19 +523,19 @@ namespace ZaldeNo.Skype {
                         SkypeUser[] userList = new SkypeUser[resultCount];                    
                         // Word 0 is skipped and names are read from word 1 on; empty words left by
                         // repeated separators are skipped.
-                        argCount = 1;
-                        int query = 0;
+                        argIndex = 1;
+                        int found = 0;
                         if (1 < args.Length)
                         {
                             do
                             {
-                                if (0 < args[argCount].Length)
+                                if (0 < args[argIndex].Length)
                                 {
-                                    userList[query] = new SkypeUser(args[argCount], _skypeWin);
-                                    query++;
+                                    userList[found] = new SkypeUser(args[argIndex], _skypeWin);
+                                    found++;
                                 }
-                                argCount = argCount + 1;
-                            } while (argCount < args.Length);
+                                argIndex = argIndex + 1;
+                            } while (argIndex < args.Length);
                         }
 
                         SearchResultsEventArgs eventArgs = new SearchResultsEventArgs(userList);

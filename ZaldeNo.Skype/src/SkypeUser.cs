@@ -331,10 +331,10 @@ using System.Globalization;
 			// Copying the delegate to a local means a handler removed between the null check and
 			// the call cannot cause a null invocation.
 			ContactStatusChangedEventHandler contactStatusChanged = ContactStatusChanged;
-			EventArgs E = new EventArgs();
+			EventArgs e = new EventArgs();
 			if (contactStatusChanged != null)
 			{
-				contactStatusChanged(this, E);
+				contactStatusChanged(this, e);
 			}
 		}
 		#endregion

@@ -15,7 +15,7 @@ namespace ZaldeNo.Skype
 	/// </summary>
 	internal partial class SkypeWindow : System.Windows.Forms.Form
 	{
-        private const int SKYPECONTROL_API_WINDOW_HANDLE = 0xFFFF;
+        private const int HWND_BROADCAST = 0xFFFF;
 
         private static int SKYPECONTROLAPI_ATTACH_SUCCESS;
         private static int SKYPECONTROLAPI_ATTACH_PENDING_AUTHORIZATION;
@@ -103,23 +103,20 @@ namespace ZaldeNo.Skype
             // RegisterWindowMessageA returns the same id for the same name in every process. That
             // is how both sides agree on the discover and attach message numbers.
             _discoverMessage = UnsafeNativeMethods.RegisterWindowMessageA(_skypeDiscoverWindowMessage);
-            uint temp1 = _discoverMessage;
-            System.Diagnostics.Debug.WriteLine(temp1.ToString("X8"));
+            System.Diagnostics.Debug.WriteLine(_discoverMessage.ToString("X8"));
 
             _attachMessage = UnsafeNativeMethods.RegisterWindowMessageA(_skypeAttachWindowMessage);
-            uint temp2 = _attachMessage;
-            System.Diagnostics.Debug.WriteLine(temp2.ToString("X8"));
+            System.Diagnostics.Debug.WriteLine(_attachMessage.ToString("X8"));
 
             // First we try discovering the API by posting this message,
-            /// then we wait for a response by calling CheckforAndProcessNextMessage
-			IntPtr tempPtr = this.Handle;
-			System.Diagnostics.Debug.WriteLine(tempPtr.ToString("X8"));
+            // then we wait for a response by calling CheckForAndProcessNextMessage
+			System.Diagnostics.Debug.WriteLine(this.Handle.ToString("X8"));
 
             // Post the discover message to every top-level window (0xFFFF is the Win32 broadcast
             // handle). This window's handle goes in wParam so the client knows where to send its
             // attach reply. A zero return means the post itself failed, not that the client is
             // absent.
-            if (UnsafeNativeMethods.PostMessageA(SKYPECONTROL_API_WINDOW_HANDLE, _discoverMessage, (uint)(this.Handle.ToInt32()), 0) == 0)
+            if (UnsafeNativeMethods.PostMessageA(HWND_BROADCAST, _discoverMessage, (uint)(this.Handle.ToInt32()), 0) == 0)
             {
                 throw new SkypeNotAvailableException("PostMessage failed.");
             }
@@ -132,7 +129,7 @@ namespace ZaldeNo.Skype
                 // The timeout is ignored while the state is PendingAuthorization. The client is
                 // then waiting for the user to allow access, so the loop keeps pumping until the
                 // user answers, however long that takes.
-                if (timeout == true && string.Compare(_skypeAPIConnectionState, "PendingAuthorization", true) != 0)
+                if (timeout && string.Compare(_skypeAPIConnectionState, "PendingAuthorization", true) != 0)
                 {
                     break;
                 }
@@ -211,7 +208,7 @@ namespace ZaldeNo.Skype
             {
                 bool timeout = IsTimeOut();
                 _timeout = timeout;
-                if (timeout == true)
+                if (timeout)
                 {
                     break;
                 }
@@ -263,17 +260,16 @@ namespace ZaldeNo.Skype
 
                     answerPattern.Append(@"(.+)$");
 
-                    Regex ignoreThese = new Regex(answerPattern.ToString());
+                    Regex answerRegex = new Regex(answerPattern.ToString());
 
-                    Match test = ignoreThese.Match(_returnString);
-                    if (test.Success)
+                    Match answer = answerRegex.Match(_returnString);
+                    if (answer.Success)
                     {
-                        if (test.Groups.Count >= 2)
+                        if (answer.Groups.Count >= 2)
                         {
-                            string temp = test.Groups[1].Captures[0].Value;
-                            _returnString = temp;
+                            _returnString = answer.Groups[1].Captures[0].Value;
 
-                            System.Diagnostics.Debug.WriteLine(string.Format("returnString: {0}", temp));
+                            System.Diagnostics.Debug.WriteLine(string.Format("returnString: {0}", _returnString));
                             System.Diagnostics.Debug.WriteLine("===SMandWait End==================================================");
                             return _returnString;
                         }
@@ -391,17 +387,15 @@ namespace ZaldeNo.Skype
 
             // A reply like "PROTOCOL 3" with one token skipped gives "3", which is parsed below.
             string result = SendMessageToSkypeAndWait(message, pattern, 1);
-            string tempString;
-            
+
             char[] seps = " ,".ToCharArray();
             string[] resultParts = result.Split(seps);
 
             try
             {
-                tempString = resultParts[0];
                 // Invariant culture keeps the number parsing independent of the user's regional
                 // settings.
-                _protocol = Convert.ToInt32(tempString, System.Globalization.CultureInfo.InvariantCulture);
+                _protocol = Convert.ToInt32(resultParts[0], System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -427,15 +421,15 @@ namespace ZaldeNo.Skype
             {
                 // The client's executable path is read from the current user's registry. A missing
                 // key or value is reported as a bad installation.
-                RegistryKey RegistryKey1 = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Skype\Phone");
+                RegistryKey skypeKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Skype\Phone");
 
-                if (RegistryKey1 == null)
+                if (skypeKey == null)
                 {
                     throw new SkypeNotAvailableException("Skype is not installed correctly.");
                 }
 
-                string setting = (string)RegistryKey1.GetValue("SkypePath");
-                RegistryKey1.Close();
+                string setting = (string)skypeKey.GetValue("SkypePath");
+                skypeKey.Close();
 
                 if (setting != null)
                 {
