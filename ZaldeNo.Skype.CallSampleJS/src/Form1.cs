@@ -76,9 +76,9 @@ namespace ZaldeNo.Skype.CallSampleJS
     }
 
     public virtual void _skype_IncomingCall(object sender, IncomingCallEventArgs e) {
-      string str = string.Format("Incoming call from {0}", e.Call.PartnerDisplayName);
+      string question = string.Format("Incoming call from {0}", e.Call.PartnerDisplayName);
       // The box blocks until answered, and any result other than Yes hangs up.
-      if (!MessageBox.Show(str, "Accept?", MessageBoxButtons.YesNo).Equals(DialogResult.Yes))
+      if (!MessageBox.Show(question, "Accept?", MessageBoxButtons.YesNo).Equals(DialogResult.Yes))
         e.Call.HangUp();
       else
         e.Call.Answer();

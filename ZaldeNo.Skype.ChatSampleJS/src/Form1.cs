@@ -28,7 +28,7 @@ namespace ZaldeNo.Skype.ChatSampleJS {
             
             // Items hold contact handles, so the selected item is passed as the recipient when
             // sending.
-            for (int i = 0; ((_skype.Contacts.Length > i) == true); i = (i + 1)) {
+            for (int i = 0; (_skype.Contacts.Length > i); i = (i + 1)) {
                 SkypeUser current = this._skype.Contacts[i];
                 this._contactsComboBox.Items.Add(current.Handle);
             }

@@ -11,7 +11,7 @@ namespace ZaldeNo.Skype.ChatSampleJS {
         [System.STAThread()]
         public static void Main(System.String[] args) {
             System.Windows.Forms.Application.EnableVisualStyles();
-            System.Windows.Forms.Application.Run(((Form)(new Form1())));
+            System.Windows.Forms.Application.Run(new Form1());
         }
     }
 }
